@@ -1,0 +1,9 @@
+namespace TicTacToe
+{
+    public enum P2Mode
+    {
+        SameDevice,
+        CreateGame,
+        JoinGame
+    }
+}
