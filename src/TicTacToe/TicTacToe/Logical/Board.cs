@@ -7,6 +7,14 @@ namespace TicTacToeLogic
     {
         public const int Width = 3;
         public const int Height = 3;
+        public const byte NoPlayer = 0;
+        public const byte Player1 = 1;
+
+        public enum Owner
+        {
+            X = 1,
+            O = 2
+        }
 
         public byte[,] Cells;
         public bool IsFinished { get; private set; }

@@ -1,0 +1,9 @@
+namespace TicTacToe
+{
+    public enum PayloadType
+    {
+        Nickname = 1,
+        GameMove,
+        GameQuit
+    }
+}
