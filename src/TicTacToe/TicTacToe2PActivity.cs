@@ -13,7 +13,6 @@ using Android.Widget;
 using Android.Gms.Nearby;
 using Android.Gms.Nearby.Connection;
 using Android.Gms.Tasks;
-using Xamarin.Essentials;
 using TicTacToeLogic;
 
 namespace TicTacToe
@@ -64,11 +63,11 @@ namespace TicTacToe
 
             if (theme == "Dark")
             {
-                SetTheme(Resource.Style.DarkTheme);
+                SetTheme(Resource.Style.Theme_TicTacToeDark);
             }
             else if (theme == "Light")
             {
-                SetTheme(Resource.Style.LightTheme);
+                SetTheme(Resource.Style.Theme_TicTacToeLight);
             }
 
             base.OnCreate(savedInstanceState);
@@ -92,7 +91,7 @@ namespace TicTacToe
             _stopwatch = new Stopwatch();
             _handler = new Android.OS.Handler();
 
-            if (_p2mode == P2Mode.None)
+            if (_p2mode == P2Mode.SameDevice)
             {
                 _startingPlayer = 2;
                 _p1Name = "Player1";
@@ -198,7 +197,7 @@ namespace TicTacToe
                     _gameMovesOther = 0;
                 }
 
-                if (_p2mode != P2Mode.None)
+                if (_p2mode != P2Mode.SameDevice)
                 {
                     //send move to connected device
                     MemoryStream bytesStream = new MemoryStream();
@@ -303,7 +302,7 @@ namespace TicTacToe
             {
                 _state = StateType.UserMoved;
 
-                if (_p2mode == P2Mode.None || _sendingState == SendingState.Sent)
+                if (_p2mode == P2Mode.SameDevice || _sendingState == SendingState.Sent)
                 {
                     CheckBoardAfterMove();
                 }
@@ -318,7 +317,7 @@ namespace TicTacToe
         {
             if (_board == null || !(_state == StateType.WaitingForP1 || _state == StateType.WaitingForP2)) return;
 
-            if (_p2mode == P2Mode.None ||
+            if (_p2mode == P2Mode.SameDevice ||
                (_state == StateType.WaitingForP1 && _me == 1 ||
                 _state == StateType.WaitingForP2 && _me == 2))
             {
@@ -454,7 +453,7 @@ namespace TicTacToe
 
         public override bool OnSupportNavigateUp()
         {
-            if (_p2mode != P2Mode.None && _state != StateType.Undefined &&
+            if (_p2mode != P2Mode.SameDevice && _state != StateType.Undefined &&
                 _state != StateType.GameDisconnected &&_state != StateType.GameQuit &&_state != StateType.GameOtherQuit)
             {
                 _state = StateType.GameQuit;
@@ -465,7 +464,7 @@ namespace TicTacToe
             int gameswon = _P1won + _P2won + _draws;
             if (gameswon > 0)
             {
-                if (_p2mode == P2Mode.None)
+                if (_p2mode == P2Mode.SameDevice)
                 {
                     gameStat.PutExtra("line1", $"{_p1Name} wins:{_P1won}");
                     gameStat.PutExtra("line2", $"{_p2Name} wins:{_P2won}");
@@ -488,7 +487,7 @@ namespace TicTacToe
 
         protected override void OnStop()
         {
-            if (_p2mode != P2Mode.None && _state != StateType.Undefined &&
+            if (_p2mode != P2Mode.SameDevice && _state != StateType.Undefined &&
                 _state != StateType.GameDisconnected &&_state != StateType.GameQuit &&_state != StateType.GameOtherQuit)
             {
                 _state = StateType.GameQuit;
@@ -506,7 +505,7 @@ namespace TicTacToe
         {
             base.OnRestart();
 
-            if (_p2mode != P2Mode.None && _state == StateType.Undefined)
+            if (_p2mode != P2Mode.SameDevice && _state == StateType.Undefined)
             {
                 if (CheckPermissions())
                 {

@@ -7,7 +7,6 @@ using Android.Content.PM;
 using Android.Widget;
 using TicTacToeLogic;
 using Android.Views;
-using Xamarin.Essentials;
 
 namespace TicTacToe
 {

@@ -41,7 +41,7 @@ namespace TicTacToe
 
 		private void ListView1_ItemClick(object sender, AdapterView.ItemClickEventArgs e)
 		{
-			string s = Resources.GetStringArray(Resource.Array.no_nearby_devices_found)[0];
+			string s = Resources.GetStringArray(Resource.Array.nearby_devices_searching)[0];
 			if (_adapter.GetItem(e.Position).ToString() != s)
 			{
 				Dismiss();

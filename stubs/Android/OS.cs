@@ -1,0 +1,68 @@
+// Stand-in for Android.OS (Mono.Android): handlers post on the phones' shared virtual clock.
+// Written from the app's calls.
+using System;
+using Android.Runtime;
+
+namespace Android.OS
+{
+    public class Bundle : Java.Lang.Object
+    {
+    }
+
+    public class Looper : Java.Lang.Object
+    {
+        public static Looper MainLooper { get; } = new Looper();
+    }
+
+    /// <summary>Posts on the clock; Dispose, as in Xamarin, releases the peer and cancels nothing.</summary>
+    public class Handler : Java.Lang.Object
+    {
+        public Handler()
+        {
+        }
+
+        public Handler(Looper looper)
+        {
+        }
+
+        public bool PostDelayed(Action action, long delayMillis)
+        {
+            Clock.Post(delayMillis, action);
+            return true;
+        }
+    }
+
+    public enum BuildVersionCodes
+    {
+        Lollipop = 21,
+        Q = 29
+    }
+
+    public static class Build
+    {
+        public static class VERSION
+        {
+            public static BuildVersionCodes SdkInt => BuildVersionCodes.Q;
+        }
+    }
+
+    public class Vibrator : Java.Lang.Object
+    {
+        public const string VibratorService = "vibrator";
+        readonly Phone _phone;
+
+        internal Vibrator(Phone phone) => _phone = phone;
+
+        public void Vibrate(long milliseconds) => _phone.Shown.Add($"vibration: {milliseconds} ms");
+
+        public void Vibrate(VibrationEffect vibe) => Vibrate(vibe.Milliseconds);
+    }
+
+    public class VibrationEffect : Java.Lang.Object
+    {
+        public const int DefaultAmplitude = -1;
+        internal long Milliseconds;
+
+        public static VibrationEffect CreateOneShot(long milliseconds, int amplitude) => new VibrationEffect { Milliseconds = milliseconds };
+    }
+}
