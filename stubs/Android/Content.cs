@@ -172,7 +172,7 @@ namespace Android.Content
                 int i => new XElement("int", new XAttribute("name", v.Key), new XAttribute("value", i)),
                 _ => new XElement("long", new XAttribute("name", v.Key), new XAttribute("value", v.Value))
             }));
-            new XDocument(new XDeclaration("1.0", "utf-8", "yes"), map).Save(_file);
+            File.WriteAllText(_file, "<?xml version='1.0' encoding='utf-8' standalone='yes' ?>\n" + map);
             return true;
         }
     }
