@@ -34,6 +34,8 @@ namespace TicTacToe.Tests
             return Screen;
         }
 
+        public string Touch(int cell) => Run($"touch ticTacToeView {cell % 3 * 360 + 180} {cell / 3 * 360 + 180}");
+
         /// <summary>The board of the screen's TicTacToeView, row by row: X, O or . for each cell.</summary>
         public string Board()
         {

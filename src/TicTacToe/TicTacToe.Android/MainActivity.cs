@@ -117,7 +117,8 @@ namespace TicTacToe
                 games = data.GetIntExtra("draws_count", 0);
                 int minutes = data.GetIntExtra("stop_after", 0);
                 report.PutExtra("line1", minutes > 0 ? $"Draw streak: {games} in {minutes} min" : $"Draw streak: {games}");
-                report.PutExtra("line2", $"Average time per move: {data.GetFloatExtra("avg_time", 0):N2}s");
+                if (games > 0)
+                    report.PutExtra("line2", $"Average time per move: {data.GetFloatExtra("avg_time", 0):N2}s");
             }
             else
             {
