@@ -209,7 +209,7 @@ namespace TicTacToe
                     writer.Write(_totalMoves);
                     writer.Write(_timeTotal.Ticks);
                     writer.Write(_gameMoves);
-                    writer.Write(_stopwatch.ElapsedTicks);
+                    writer.Write(_stopwatch.Elapsed.Ticks);
                     writer.Flush();
 
                     Payload bytesPayload = Payload.FromBytes(bytesStream.ToArray());
