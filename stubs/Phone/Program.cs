@@ -6,6 +6,7 @@ using System.Linq;
 using System.Reflection;
 using System.Text;
 using Android.App;
+using Android.Content;
 using Android.Gms.Ads;
 using Android.Runtime;
 using Android.Support.V7.App;
@@ -98,8 +99,8 @@ namespace Phone
                     else
                     {
                         var alert = (AlertDialog)dialog ?? throw new ArgumentException("no dialog");
-                        var (_, handler) = alert.Buttons[verb == "ok" ? -1 : -2];
-                        handler?.Invoke(alert, null);
+                        int which = verb == "ok" ? DialogClickEventArgs.Positive : DialogClickEventArgs.Negative;
+                        alert.Buttons[which].Handler?.Invoke(alert, new DialogClickEventArgs(which));
                         alert.Dismiss();
                     }
                     break;
@@ -176,7 +177,7 @@ namespace Phone
                 }
                 Describe(dialog.Content, screen);
                 if (dialog is AlertDialog buttons && buttons.Buttons.Count > 0)
-                    screen.AppendLine(string.Join(" ", buttons.Buttons.OrderBy(b => -b.Key).Select(b => $"[{b.Value.Text}: {(b.Key == -1 ? "ok" : "cancel")}]")));
+                    screen.AppendLine(string.Join(" ", buttons.Buttons.OrderBy(b => -b.Key).Select(b => $"[{b.Value.Text}: {(b.Key == DialogClickEventArgs.Positive ? "ok" : "cancel")}]")));
                 screen.AppendLine("--");
             }
             foreach (string shown in _phone.Shown)
