@@ -159,15 +159,14 @@ namespace Android.Runtime
             if (!Stack.Contains(activity))
                 return;
             bool wasTop = activity == Top;
-            Pause(activity);
+            Stop(activity);
+            activity.Life = Life.Destroyed;
             Stack.Remove(activity);
             Dialogs.RemoveAll(d => d.Owner == activity);
             if (activity.RequestCode >= 0 && activity.Caller != null)
                 activity.Caller.OnActivityResult(activity.RequestCode, activity.ResultCode, activity.ResultData);
             if (wasTop && Top != null)
                 Resume(Top);
-            Stop(activity);
-            activity.Life = Life.Destroyed;
         }
 
         internal void Recreate(Activity activity)
