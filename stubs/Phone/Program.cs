@@ -37,7 +37,16 @@ namespace Phone
             Console.WriteLine(phones.Screen());
             string line;
             while ((line = Console.ReadLine()) != null && line.Trim() != "quit")
-                Console.WriteLine(phones.Run(line));
+            {
+                try
+                {
+                    Console.WriteLine(phones.Run(line));
+                }
+                catch (Exception e)
+                {
+                    Console.WriteLine("the app crashed: " + e);
+                }
+            }
         }
 
         void Address(int number)
@@ -166,7 +175,7 @@ namespace Phone
                 screen.AppendLine("-- Allow TicTacToe to access this device's location? [Allow: ok] [Deny: cancel] --");
             else if (_phone.TopDialog is Dialog dialog)
             {
-                screen.AppendLine($"-- dialog: {dialog.Title} --");
+                screen.AppendLine(dialog.Title == null ? "-- dialog --" : $"-- dialog: {dialog.Title} --");
                 if (dialog is AlertDialog alert)
                 {
                     if (alert.Message != null)
