@@ -69,7 +69,7 @@ namespace Phone
                 Do(words.FirstOrDefault() ?? "", words.Skip(1).ToArray());
                 Clock.Pass(0);
             }
-            catch (Exception e) when (e is ArgumentException || e is InvalidOperationException || e is FormatException || e is IndexOutOfRangeException)
+            catch (Exception e) when (e is ArgumentException || e is InvalidOperationException || e is FormatException || e is IndexOutOfRangeException || e is InvalidCastException)
             {
                 error = $"{command}: {e.Message}";
             }
@@ -107,14 +107,15 @@ namespace Phone
                         _phone.AnswerPermissions(verb == "ok");
                     else
                     {
-                        var alert = (AlertDialog)dialog ?? throw new ArgumentException("no dialog");
                         int which = verb == "ok" ? DialogClickEventArgs.Positive : DialogClickEventArgs.Negative;
-                        alert.Buttons[which].Handler?.Invoke(alert, new DialogClickEventArgs(which));
+                        if (!(dialog is AlertDialog alert) || !alert.Buttons.TryGetValue(which, out var button))
+                            throw new ArgumentException("no such button");
+                        button.Handler?.Invoke(alert, new DialogClickEventArgs(which));
                         alert.Dismiss();
                     }
                     break;
                 case "item":
-                    ((AlertDialog)dialog).ListView.Tap(int.Parse(args[0]));
+                    ((dialog as AlertDialog)?.ListView ?? throw new ArgumentException("no list")).Tap(int.Parse(args[0]));
                     break;
                 case "back":
                     if (_phone.PermissionRequest != null)
