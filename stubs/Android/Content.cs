@@ -190,9 +190,9 @@ namespace Android.Content
         internal const int Positive = -1;
         internal const int Negative = -2;
 
-        internal DialogClickEventArgs(int which) => Which = which;
-
-        internal int Which { get; }
+        internal DialogClickEventArgs()
+        {
+        }
     }
 }
 

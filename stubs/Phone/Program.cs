@@ -110,7 +110,7 @@ namespace Phone
                         int which = verb == "ok" ? DialogClickEventArgs.Positive : DialogClickEventArgs.Negative;
                         if (!(dialog is AlertDialog alert) || !alert.Buttons.TryGetValue(which, out var button))
                             throw new ArgumentException("no such button");
-                        button.Handler?.Invoke(alert, new DialogClickEventArgs(which));
+                        button.Handler?.Invoke(alert, new DialogClickEventArgs());
                         alert.Dismiss();
                     }
                     break;
