@@ -1,6 +1,6 @@
 // Stand-in for the Android system that runs the app: the shared clock, the phones with their
 // activity stacks, and the app package's resources. Written from the app's calls; see
-// ../../../shared/stand-in.md. The phone host (stubs/Phone) drives it.
+// README.md ("Layout" and "Start"). The phone host (stubs/Phone) drives it.
 using System;
 using System.Collections.Generic;
 using System.IO;

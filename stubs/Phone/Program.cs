@@ -1,5 +1,5 @@
 // The phone host: runs the app's launcher activity on the Android stand-in (stubs/Android), takes
-// the commands of ../../../shared/stand-in.md from standard input and prints the screen after each.
+// the commands listed in README.md's "Start" section from standard input and prints the screen after each.
 using System;
 using System.Collections.Generic;
 using System.Linq;
