@@ -1,12 +1,22 @@
 // Stand-in for Android.OS (Mono.Android): handlers post on the phones' shared virtual clock.
 // Written from the app's calls.
 using System;
+using System.Collections.Generic;
 using Android.Runtime;
 
 namespace Android.OS
 {
     public class Bundle : Java.Lang.Object
     {
+        readonly Dictionary<string, object> _values = new Dictionary<string, object>();
+
+        public void PutInt(string key, int value) => _values[key] = value;
+
+        public void PutString(string key, string value) => _values[key] = value;
+
+        public int GetInt(string key) => _values.TryGetValue(key, out object value) ? (int)value : 0;
+
+        public string GetString(string key) => _values.GetValueOrDefault(key) as string;
     }
 
     public class Looper : Java.Lang.Object

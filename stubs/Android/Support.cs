@@ -13,6 +13,8 @@ namespace Android.Support.V4.App
 
         public Android.App.Activity Activity => Manager?.Activity;
 
+        public Bundle Arguments { get; set; }
+
         public Android.Content.Res.Resources Resources => Activity.Resources;
 
         public Android.App.Activity RequireActivity() => Activity;

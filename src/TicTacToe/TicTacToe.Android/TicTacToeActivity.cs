@@ -68,6 +68,8 @@ namespace TicTacToe
 
         void CallTimer() => _handler.PostDelayed(() =>
         {
+            if (_state == StateType.StreakFinished)
+                return;
             if (_stopAfter.TotalSeconds > 0 && _streakStopwatch.Elapsed >= _stopAfter)
                 if (_state == StateType.WaitingForUser)
                 {

@@ -12,15 +12,21 @@ namespace TicTacToe
 		private EnterNicknameFragment.EnterNicknameListener _listener;
 		private P2Mode _mode;
 
+		public EnterNicknameFragment()
+		{
+		}
+
 		public EnterNicknameFragment(P2Mode mode)
 		{
-			_mode = mode;
+			Arguments = new Bundle();
+			Arguments.PutInt("mode", (int)mode);
 		}
 
 		public override void OnAttach(Context context)
 		{
 			base.OnAttach(context);
 			_listener = context as EnterNicknameListener;
+			_mode = (P2Mode)Arguments.GetInt("mode");
 		}
 
 		public override global::Android.App.Dialog OnCreateDialog(Bundle savedInstanceState)

@@ -14,16 +14,23 @@ namespace TicTacToe
 		private string _endpointId;
 		private string _endpointName;
 
+		public NearbyDeviceAcceptFragment()
+		{
+		}
+
 		public NearbyDeviceAcceptFragment(string endpointId, string endpointName)
 		{
-			_endpointId = endpointId;
-			_endpointName = endpointName;
+			Arguments = new Bundle();
+			Arguments.PutString("endpointId", endpointId);
+			Arguments.PutString("endpointName", endpointName);
 		}
 
 		public override void OnAttach(Context context)
 		{
 			base.OnAttach(context);
 			_listener = context as NearbyDeviceAcceptListener;
+			_endpointId = Arguments.GetString("endpointId");
+			_endpointName = Arguments.GetString("endpointName");
 		}
 
 		public override global::Android.App.Dialog OnCreateDialog(Bundle savedInstanceState)
