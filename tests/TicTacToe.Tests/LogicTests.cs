@@ -110,6 +110,14 @@ namespace TicTacToe.Tests
             Assert.Equal(2, board.Cells[1, 1]);
             Assert.Equal(1, board.Cells[2, 2]);
             Assert.Equal(2, board.PlayerToMove);
+            Assert.False(board.IsFinished);
+
+            // a board with a line, or a full one, is finished as it is read
+            var won = Board.ImportRawJSON("[1,1,1,2,2,0,0,0,0]");
+            Assert.True(won.IsFinished);
+            Assert.Equal(Board.Player1, won.Winner);
+            Assert.False(won.Move(2, 2));
+            Assert.True(Board.ImportRawJSON("[1,2,1,1,2,2,2,1,1]").IsFinished);
 
             Assert.Null(Board.ImportRawJSON(""));
             Assert.Null(Board.ImportRawJSON("1,0,0,0,2,0,0,0,1"));

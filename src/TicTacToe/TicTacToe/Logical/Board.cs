@@ -44,6 +44,9 @@ namespace TicTacToeLogic
                     }
                 }
             }
+
+            Winner = CheckIsWinner();
+            IsFinished = Winner != 0 || _moves == 9;
         }
 
         public static Board ImportRawJSON(string content)
