@@ -34,12 +34,12 @@ namespace TicTacToe
 				.SetNegativeButton(Android.Resource.String.Cancel, OnCancel);
 
 			AlertDialog dialog = builder.Create();
-			dialog.ListView.ItemClick += ListView1_ItemClick;
+			dialog.ListView.ItemClick += ListView_ItemClick;
 
 			return dialog;
 		}
 
-		private void ListView1_ItemClick(object sender, AdapterView.ItemClickEventArgs e)
+		private void ListView_ItemClick(object sender, AdapterView.ItemClickEventArgs e)
 		{
 			string s = Resources.GetStringArray(Resource.Array.nearby_devices_searching)[0];
 			if (_adapter.GetItem(e.Position).ToString() != s)

@@ -55,7 +55,7 @@ namespace TicTacToe
         private Dictionary<string, string> _adapterNames;
         private string _connectedEndpointId;
         private string _discoveryOtherNickName;
-        private const int My_Request_AccessCoarseLocation = 1;
+        private const int My_Request_AccessLocation = 1;
 
         protected override void OnCreate(Bundle savedInstanceState)
         {
@@ -350,8 +350,8 @@ namespace TicTacToe
 
         private void StartDiscovery()
         {
-            List<string> spinnerItems = new List<string>(Resources.GetStringArray(Resource.Array.nearby_devices_searching));
-            _adapter = new ArrayAdapter(this, Android.Resource.Layout.SimpleListItem1, spinnerItems);
+            List<string> deviceNames = new List<string>(Resources.GetStringArray(Resource.Array.nearby_devices_searching));
+            _adapter = new ArrayAdapter(this, Android.Resource.Layout.SimpleListItem1, deviceNames);
             _adapterNames = new Dictionary<string, string>();
 
             DiscoveryOptions discoveryOptions =
@@ -413,7 +413,7 @@ namespace TicTacToe
             {
                 if ((int)this.CheckSelfPermission(Android.Manifest.Permission.AccessFineLocation) != (int)Permission.Granted)
                 {
-                    RequestPermissions(new String[] { Android.Manifest.Permission.AccessFineLocation }, My_Request_AccessCoarseLocation);
+                    RequestPermissions(new String[] { Android.Manifest.Permission.AccessFineLocation }, My_Request_AccessLocation);
                     return false;
                 }
                 return true;
@@ -422,7 +422,7 @@ namespace TicTacToe
             {
                 if ((int)this.CheckSelfPermission(Android.Manifest.Permission.AccessCoarseLocation) != (int)Permission.Granted)
                 {
-                    RequestPermissions(new String[] { Android.Manifest.Permission.AccessCoarseLocation }, My_Request_AccessCoarseLocation);
+                    RequestPermissions(new String[] { Android.Manifest.Permission.AccessCoarseLocation }, My_Request_AccessLocation);
                     return false;
                 }
                 return true;
@@ -431,7 +431,7 @@ namespace TicTacToe
 
         public override void OnRequestPermissionsResult(int requestCode, string[] permissions, Android.Content.PM.Permission[] grantResults)
         {
-            if (requestCode == My_Request_AccessCoarseLocation)
+            if (requestCode == My_Request_AccessLocation)
             {
                 if (grantResults.Length > 0 && grantResults[0] == Android.Content.PM.Permission.Granted)
                 {
@@ -461,8 +461,8 @@ namespace TicTacToe
                 NearbyClass.GetConnectionsClient(this).SendPayload(_connectedEndpointId, bytesPayload);
             }
             Intent gameStat = new Intent();
-            int gameswon = _P1won + _P2won + _draws;
-            if (gameswon > 0)
+            int gamesPlayed = _P1won + _P2won + _draws;
+            if (gamesPlayed > 0)
             {
                 if (_p2mode == P2Mode.SameDevice)
                 {
@@ -478,7 +478,7 @@ namespace TicTacToe
                     gameStat.PutExtra("line1", $"{_p1Name} wins:{_P1won} avgTime:{avgTimeP1:N2}s");
                     gameStat.PutExtra("line2", $"{_p2Name} wins:{_P2won} avgTime:{avgTimeP2:N2}s");
                 }
-                gameStat.PutExtra("games_played", gameswon);
+                gameStat.PutExtra("games_played", gamesPlayed);
                 SetResult(Result.Ok, gameStat);
             }
             Finish();
@@ -577,12 +577,12 @@ namespace TicTacToe
                 this._activity = activity;
             }
 
-            public override void OnPayloadReceived(string endpointId, Payload p1)
+            public override void OnPayloadReceived(string endpointId, Payload payload)
             {
-                BinaryReader reader = new BinaryReader(new MemoryStream(p1.AsBytes()));
-                byte nPayloadType = reader.ReadByte();
+                BinaryReader reader = new BinaryReader(new MemoryStream(payload.AsBytes()));
+                byte payloadType = reader.ReadByte();
 
-                if (nPayloadType == (byte)PayloadType.Nickname && _activity._state == StateType.Presetup)
+                if (payloadType == (byte)PayloadType.Nickname && _activity._state == StateType.Presetup)
                 {
                     string nickname = reader.ReadString();
 
@@ -596,7 +596,7 @@ namespace TicTacToe
                         _activity._discoveryOtherNickName = nickname;
                     }
                 }
-                else if (nPayloadType == (byte)PayloadType.GameMove && ((_activity._state == StateType.WaitingForP1 && _activity._me == 2) ||
+                else if (payloadType == (byte)PayloadType.GameMove && ((_activity._state == StateType.WaitingForP1 && _activity._me == 2) ||
                         (_activity._state == StateType.WaitingForP2 && _activity._me == 1)))
                 {
                     int x = reader.ReadInt32();
@@ -620,7 +620,7 @@ namespace TicTacToe
                         _activity._state = StateType.GameDisconnected;
                     }
                 }
-                else if (nPayloadType == (byte)PayloadType.GameQuit)
+                else if (payloadType == (byte)PayloadType.GameQuit)
                 {
                     NearbyClass.GetConnectionsClient(_activity).DisconnectFromEndpoint(_activity._connectedEndpointId);
                     string msg = _activity._me == Board.Player1 ? $"{_activity._p2Name} has left the game" : $"{_activity._p1Name} has left the game";
@@ -683,7 +683,7 @@ namespace TicTacToe
                 this._activity = activity;
             }
 
-            public override void OnEndpointFound(string endpointId, DiscoveredEndpointInfo p1)
+            public override void OnEndpointFound(string endpointId, DiscoveredEndpointInfo info)
             {
                 string searching = _activity.Resources.GetStringArray(Resource.Array.nearby_devices_searching)[0];
 
@@ -692,8 +692,8 @@ namespace TicTacToe
                     _activity._adapter.Clear();
                 }
 
-                _activity._adapter.Add(p1.EndpointName);
-                _activity._adapterNames.Add(endpointId, p1.EndpointName);
+                _activity._adapter.Add(info.EndpointName);
+                _activity._adapterNames.Add(endpointId, info.EndpointName);
             }
 
             public override void OnEndpointLost(string endpointId)
@@ -740,7 +740,7 @@ namespace TicTacToe
                 this._activity = activity;
             }
 
-            public override void OnConnectionInitiated(string endpointId, ConnectionInfo p1)
+            public override void OnConnectionInitiated(string endpointId, ConnectionInfo connectionInfo)
             {
                 NearbyClass.GetConnectionsClient(_activity).AcceptConnection(endpointId, new PayloadListener(_activity));
             }
@@ -788,9 +788,9 @@ namespace TicTacToe
                 this._activity = activity;
             }
 
-            public override void OnConnectionInitiated(string endpointId, ConnectionInfo p1)
+            public override void OnConnectionInitiated(string endpointId, ConnectionInfo connectionInfo)
             {
-                NearbyDeviceAcceptFragment nearbyDeviceAcceptFragment = new NearbyDeviceAcceptFragment(endpointId, p1.EndpointName);
+                NearbyDeviceAcceptFragment nearbyDeviceAcceptFragment = new NearbyDeviceAcceptFragment(endpointId, connectionInfo.EndpointName);
                 nearbyDeviceAcceptFragment.Show(_activity.SupportFragmentManager, "NearbyDeviceAccept");
             }
 

@@ -37,7 +37,7 @@ namespace TicTacToeLogic
         {
             List<(MoveWithResult, Board)> result = new List<(MoveWithResult, Board)>();
             byte playerToMove = board.PlayerToMove;
-            bool isFinished = false;
+            bool anyUnfinished = false;
 
             for (int y = 0; y < Board.Height; ++y)
             {
@@ -61,14 +61,14 @@ namespace TicTacToeLogic
                                 item.Draws = 1;
                         }
                         else
-                            isFinished = true;
+                            anyUnfinished = true;
 
                         result.Add((item, newBoard));
                     }
                 }
             }
 
-            if (isFinished)
+            if (anyUnfinished)
                 foreach (var (res, b) in result)
                 {
                     if (!b.IsFinished)
