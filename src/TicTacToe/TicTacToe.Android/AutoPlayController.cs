@@ -48,7 +48,7 @@ namespace TicTacToe
 		private void NewGame()
 		{
 			// start new game automatically:
-			_board = new Board(1);
+			_board = new Board(Board.Player1);
 			_ticTacToeView.Board = _board;
 			AIPlayerMove();
 		}

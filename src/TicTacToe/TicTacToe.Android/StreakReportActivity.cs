@@ -25,30 +25,20 @@ namespace TicTacToe
             SetContentView(Resource.Layout.activity_streakreport);
 
             // Update UI with result
-            var lineText = Intent.GetStringExtra("line1");
-            FindViewById<TextView>(Resource.Id.textView_line1).Text = lineText;
-            var lineText2 = Intent.GetStringExtra("line2");
-            FindViewById<TextView>(Resource.Id.textView_line2).Text = lineText2;
+            FindViewById<TextView>(Resource.Id.textView_line1).Text = Intent.GetStringExtra("line1");
+            FindViewById<TextView>(Resource.Id.textView_line2).Text = Intent.GetStringExtra("line2");
 
             // Close button
             FindViewById<Button>(Resource.Id.buttonContinue).Click += (sender, e) => Finish();
 
-            var adView = FindViewById<AdView>(Resource.Id.adview1);
-            var adRequestBuilder = new AdRequest.Builder();
-            var banneradRequest = adRequestBuilder.Build();
-            adView.LoadAd(banneradRequest);
-            var adView2 = FindViewById<AdView>(Resource.Id.adview2);
-            var adRequestBuilder2 = new AdRequest.Builder();
-            var banneradRequest2 = adRequestBuilder2.Build();
-            adView2.LoadAd(banneradRequest2);
+            FindViewById<AdView>(Resource.Id.adview1).LoadAd(new AdRequest.Builder().Build());
+            FindViewById<AdView>(Resource.Id.adview2).LoadAd(new AdRequest.Builder().Build());
 
             if (Intent.GetBooleanExtra("show_interstitial_ad", false))
             {
                 _interstitialAd = new InterstitialAd(this);
                 _interstitialAd.AdUnitId = Resources.GetString(Resource.String.admob_interstitial_id);
-                var adRequestBuilderInter = new AdRequest.Builder();
-                var adRequestInter = adRequestBuilderInter.Build();
-                _interstitialAd.LoadAd(adRequestInter);
+                _interstitialAd.LoadAd(new AdRequest.Builder().Build());
 
                 if (_interstitialAd.IsLoaded)
                     _interstitialAd.Show();

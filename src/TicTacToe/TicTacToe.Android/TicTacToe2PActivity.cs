@@ -384,8 +384,7 @@ namespace TicTacToe
 
         public void OnNearbyDevicesSelect(int index)
         {
-            Java.Lang.Object itemSelected = _adapter.GetItem(index);
-            string endpointName = itemSelected.ToString();
+            string endpointName = _adapter.GetItem(index).ToString();
             string endpointId = _adapterNames.First(x => x.Value == endpointName).Key;
 
             NearbyClass.GetConnectionsClient(this).RequestConnection(
@@ -411,7 +410,7 @@ namespace TicTacToe
         {
             if ((int)Build.VERSION.SdkInt > 28)
             {
-                if ((int)this.CheckSelfPermission(Android.Manifest.Permission.AccessFineLocation) != (int)Permission.Granted)
+                if (this.CheckSelfPermission(Android.Manifest.Permission.AccessFineLocation) != Permission.Granted)
                 {
                     RequestPermissions(new String[] { Android.Manifest.Permission.AccessFineLocation }, My_Request_AccessLocation);
                     return false;
@@ -420,7 +419,7 @@ namespace TicTacToe
             }
             else
             {
-                if ((int)this.CheckSelfPermission(Android.Manifest.Permission.AccessCoarseLocation) != (int)Permission.Granted)
+                if (this.CheckSelfPermission(Android.Manifest.Permission.AccessCoarseLocation) != Permission.Granted)
                 {
                     RequestPermissions(new String[] { Android.Manifest.Permission.AccessCoarseLocation }, My_Request_AccessLocation);
                     return false;
@@ -607,7 +606,7 @@ namespace TicTacToe
                     _activity._timeGameOther = new TimeSpan(reader.ReadInt64());
 
 
-                    if (x >= 0 && x < 3 && y >= 0 && y < 3 && totalMovesOther >= _activity._totalMovesOtherRecv && timeTotalOther >= _activity._timeTotalOther)
+                    if (x >= 0 && x < Board.Width && y >= 0 && y < Board.Height && totalMovesOther >= _activity._totalMovesOtherRecv && timeTotalOther >= _activity._timeTotalOther)
                     {
                         _activity._totalMovesOtherRecv = totalMovesOther;
                         _activity._timeTotalOther = timeTotalOther;

@@ -93,7 +93,7 @@ namespace TicTacToe
 
         void NewGame()
         {
-            _board = new Board(1);
+            _board = new Board(Board.Player1);
             _ticTacToeView.Board = _board;
             _gameMoves = 0;
 
@@ -161,7 +161,7 @@ namespace TicTacToe
             else
             {
                 var winner = _board.Winner;
-                if (winner == 0)
+                if (winner == Board.NoPlayer)
                 {
                     _draws++;
                     _timeTotal += _stopwatch.Elapsed;

@@ -48,7 +48,7 @@ namespace TicTacToe
             {
                 AnimateFinished?.Invoke(this, null);
                 handler.Dispose();
-            }), _board.Winner == 0 ? 500 : 3000);
+            }), _board.Winner == Board.NoPlayer ? 500 : 3000);
         }
 
         public void AnimateMove(int x, int y)
@@ -110,7 +110,7 @@ namespace TicTacToe
 
         protected override void OnSizeChanged(int w, int h, int oldw, int oldh)
         {
-            _squareSize = w / 3;
+            _squareSize = w / Board.Width;
             _boardWidth = w;
             _boardHeight = h;
             _paintBoardLine = new Paint
@@ -145,8 +145,8 @@ namespace TicTacToe
             DrawBoard(canvas);
             if (_board != null)
             {
-                for (int i = 0; i < 3; i++)
-                    for (int j = 0; j < 3; j++)
+                for (int i = 0; i < Board.Height; i++)
+                    for (int j = 0; j < Board.Width; j++)
                         DrawSquare(canvas, j, i);
 
                 if (_board.IsFinished)
@@ -160,7 +160,7 @@ namespace TicTacToe
             {
                 int x = (int)Math.Floor(e.GetX() / _squareSize);
                 int y = (int)Math.Floor(e.GetY() / _squareSize);
-                if (x >= 0 && y >= 0 && x < 3 && y < 3)
+                if (x >= 0 && y >= 0 && x < Board.Width && y < Board.Height)
                     UserClickedBoard?.Invoke(this, new UserClickedBoardEventArgs(x, y));
             }
             return true;
@@ -248,20 +248,20 @@ namespace TicTacToe
             Paint p = null;
             float startX = 0, endX = 0, startY = 0, endY = 0;
             //HORIZONTAL
-            for (int i = 0; i < 3; i++)
+            for (int i = 0; i < Board.Height; i++)
                 if (_board.Cells[i, 0] != 0 && _board.Cells[i, 0] == _board.Cells[i, 1] && _board.Cells[i, 0] == _board.Cells[i, 2])
                 {
-                    p = _board.Cells[i, 0] == 1 ? _paintX : _paintO;
+                    p = _board.Cells[i, 0] == (int)Board.Owner.X ? _paintX : _paintO;
                     startX = 3;
                     startY = i * _squareSize + _squareSize / 2;
                     endX = _squareSize * 3 - 3;
                     endY = i * _squareSize + _squareSize / 2;
                 }
             //VERTICAL
-            for (int i = 0; i < 3; i++)
+            for (int i = 0; i < Board.Width; i++)
                 if (_board.Cells[0, i] != 0 && _board.Cells[0, i] == _board.Cells[1, i] && _board.Cells[0, i] == _board.Cells[2, i])
                 {
-                    p = _board.Cells[0, i] == 1 ? _paintX : _paintO;
+                    p = _board.Cells[0, i] == (int)Board.Owner.X ? _paintX : _paintO;
                     startX = i * _squareSize + _squareSize / 2;
                     startY = 3;
                     endX = i * _squareSize + _squareSize / 2;
@@ -270,7 +270,7 @@ namespace TicTacToe
             //OBLIQUE 1
             if (_board.Cells[0, 0] != 0 && _board.Cells[0, 0] == _board.Cells[1, 1] && _board.Cells[0, 0] == _board.Cells[2, 2])
             {
-                p = _board.Cells[0, 0] == 1 ? _paintX : _paintO;
+                p = _board.Cells[0, 0] == (int)Board.Owner.X ? _paintX : _paintO;
                 startX = 3;
                 startY = 3;
                 endX = _squareSize * 3 - 3;
@@ -279,7 +279,7 @@ namespace TicTacToe
             //OBLIQUE 2
             if (_board.Cells[0, 2] != 0 && _board.Cells[0, 2] == _board.Cells[1, 1] && _board.Cells[0, 2] == _board.Cells[2, 0])
             {
-                p = _board.Cells[0, 2] == 1 ? _paintX : _paintO;
+                p = _board.Cells[0, 2] == (int)Board.Owner.X ? _paintX : _paintO;
                 startX = _squareSize * 3 - 3;
                 startY = 3;
                 endX = 3;

@@ -13,7 +13,7 @@ namespace TicTacToe.PreTrain
     {
         static void Main(string[] args)
         {
-            var seen = new HashSet<Board> { new Board(1) };
+            var seen = new HashSet<Board> { new Board(Board.Player1) };
             var queue = new Queue<Board>(seen);
 
             using (var bw = new BinaryWriter(File.Create(args.Length > 0 ? args[0] : "TicTacToe.bin")))

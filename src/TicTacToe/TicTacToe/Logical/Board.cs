@@ -61,10 +61,10 @@ namespace TicTacToeLogic
                 if (split.Length != 9)
                     return null;
 
-                byte[,] cells = new byte[3,3];
+                byte[,] cells = new byte[Height, Width];
                 for (int i = 0; i < split.Length; ++i)
                 {
-                    cells[i / 3, i % 3] = byte.Parse(split[i]);
+                    cells[i / Width, i % Width] = byte.Parse(split[i]);
                 }
 
                 return new Board(cells);
